@@ -1,0 +1,30 @@
+using BBThermostatDataEncryptor;
+using System;
+using System.Threading;
+
+namespace BBThermostatSensor
+{
+    internal class Program
+    {
+        private const int timerInerval = 60000;
+
+        public static void Tick(Object stateInfo)
+        {
+            BBThermostatDataRequest.BBThermosataCheck();
+        }
+
+        private static void Main(string[] args)
+        {
+            TimerCallback tcb = Tick;
+            // Due time 0 fires the first check immediately, then every 60000 ms (one minute).
+            Timer stateTimer = new Timer(tcb, null, 0, timerInerval);
+
+            // Keeps the process alive; a Timer runs on thread-pool background threads, so
+            // returning from Main would end the service.
+            for (; ; )
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
+}
