@@ -1,5 +1,6 @@
 using BBSensorsErrorLog;
 using BBTaskerThermostatStatus;
+using System.Configuration;
 using System.IO;
 using System.Net;
 
@@ -16,6 +17,8 @@ namespace BBThermostatConnection
         /// </summary>
         public static string results;
 
+        private static readonly string BBThermostatAddress = ConfigurationManager.ConnectionStrings["BB_Thermostat_CONNECTION"].ConnectionString;
+
         private static BBThermostatProtocol BBThermostatMethod { get; set; }
 
         /// <summary>
@@ -25,7 +28,7 @@ namespace BBThermostatConnection
         {
             BBThermostatMethod = BBThermostatProtocol.GET;
 
-            var http = (HttpWebRequest)WebRequest.Create("http://192.168.137.18/tstat/");
+            var http = (HttpWebRequest)WebRequest.Create("http://" + BBThermostatAddress + "/tstat/");
 
             // The enum member name becomes the HTTP verb, so GET is sent as the text "GET".
             http.Method = BBThermostatMethod.ToString();
@@ -38,7 +41,7 @@ namespace BBThermostatConnection
 
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                   BBSensorErrorLog.SaveErrorData("Thermostat unable to get request from 192.168.137.18//tstat//"); 
+                   BBSensorErrorLog.SaveErrorData("Thermostat unable to get request from " + BBThermostatAddress + "//tstat//"); 
 
                     BBThermostatStatus.SensorStatus(false); //Thermostat shows that exchange is `offline`
                 }
@@ -67,7 +70,7 @@ namespace BBThermostatConnection
         {
             BBThermostatMethod = BBThermostatProtocol.GET;
 
-            var http = (HttpWebRequest)WebRequest.Create("http://192.168.137.18/tstat/humidity");
+            var http = (HttpWebRequest)WebRequest.Create("http://" + BBThermostatAddress + "/tstat/humidity");
 
             http.Method = BBThermostatMethod.ToString();
 
@@ -77,7 +80,7 @@ namespace BBThermostatConnection
 
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                   BBSensorErrorLog.SaveErrorData("Thermostat unable to get request from 192.168.137.18//humidity//"); 
+                   BBSensorErrorLog.SaveErrorData("Thermostat unable to get request from " + BBThermostatAddress + "//humidity//"); 
 
                     BBThermostatStatus.SensorStatus(false); //Thermostat shows that exchange is `offline`
                 }
@@ -104,7 +107,7 @@ namespace BBThermostatConnection
         {
             BBThermostatMethod = BBThermostatProtocol.GET;
 
-            var http = (HttpWebRequest) WebRequest.Create("http://192.168.137.18/tstat/model");
+            var http = (HttpWebRequest) WebRequest.Create("http://" + BBThermostatAddress + "/tstat/model");
 
             http.Method = BBThermostatMethod.ToString();
 
@@ -114,7 +117,7 @@ namespace BBThermostatConnection
 
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                   BBSensorErrorLog.SaveErrorData("Thermostat unable to get request from 192.168.137.18//tstat//model"); 
+                   BBSensorErrorLog.SaveErrorData("Thermostat unable to get request from " + BBThermostatAddress + "//tstat//model"); 
 
                     BBThermostatStatus.SensorStatus(false); //Thermostat shows that exchange is `offline`
                 }
