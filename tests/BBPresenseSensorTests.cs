@@ -53,25 +53,38 @@ namespace BBSensorTests
                     {
                         try { sensor = new TcpClient("127.0.0.1", 11000); } catch (SocketException) when (i < 100) { Thread.Sleep(100); }
                     }
-                    sensor.GetStream().Write(Encoding.ASCII.GetBytes("START,hall,21.5,40<END>"));
+                    var porch = new TcpClient("127.0.0.1", 11000);
+                    // A message that comes in two receives is read as one.
+                    sensor.GetStream().Write(Encoding.ASCII.GetBytes("START,hall,21"));
+                    Thread.Sleep(200);
+                    sensor.GetStream().Write(Encoding.ASCII.GetBytes(".5,40<END>"));
                     string started = ReadLine(program);
+                    // Each sensor has its own START and STOP.
+                    Thread.Sleep(200);
+                    porch.GetStream().Write(Encoding.ASCII.GetBytes("START,porch,nan,60<END>"));
+                    string porchStarted = ReadLine(program);
                     sensor.GetStream().Write(Encoding.ASCII.GetBytes("STOP,hall,nan,41&nbsp;<END>"));
                     string stopped = ReadLine(program);
+                    // Both sensors disconnect at the same time.
                     sensor.Close();
+                    porch.Close();
 
                     Assert.StartsWith("hall,START,21.5,40 ", started);
+                    Assert.StartsWith("porch,START,21.5,60 ", porchStarted);
                     Assert.StartsWith("hall,STOP,21.5,41 ", stopped);
-                    string log = "";
-                    for (int i = 0; !log.StartsWith("Client disconnected") && i < 100; i++)
+                    string[] log = new string[0];
+                    for (int i = 0; log.Length < 2 && i < 100; i++)
                     {
                         Thread.Sleep(100);
-                        log = File.Exists(@"BBEL\sensorErrorLog.txt") ? File.ReadAllText(@"BBEL\sensorErrorLog.txt") : "";
+                        log = File.Exists(@"BBEL\sensorErrorLog.txt") ? File.ReadAllLines(@"BBEL\sensorErrorLog.txt") : log;
                     }
-                    Assert.StartsWith("Client disconnected", log);
+                    Assert.All(log, line => Assert.StartsWith("Client disconnected", line));
+                    Assert.Equal(2, log.Length);
+                    Assert.False(program.WaitForExit(1000), "the program ended");
                     string[] records = File.ReadAllLines(@"QUANOZO\presenceData.xml");
-                    Assert.Equal(2, records.Length);
+                    Assert.Equal(3, records.Length);
                     Assert.StartsWith("hall,START,21.5,40,", BBSensorDataDecryption.DecryptData(records[0]));
-                    Assert.StartsWith("hall,STOP,21.5,41,", BBSensorDataDecryption.DecryptData(records[1]));
+                    Assert.StartsWith("hall,STOP,21.5,41,", BBSensorDataDecryption.DecryptData(records[2]));
                 }
                 finally
                 {

@@ -17,10 +17,13 @@ namespace BBSensorTests
             Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
         }
 
+        private const string Status = "{\"temp\":72.5,\"tmode\":1,\"fmode\":0,\"t_heat\":68,\"t_cool\":85,\"ttarget\":1,\"program_mode\":0,\"tstate\":1,\"fstate\":1,\"hold\":0}";
+
         /// <summary>
-        /// A thermostat on the address of BB_Thermostat_CONNECTION in testhost.dll.config.
+        /// A thermostat on the address of BB_Thermostat_CONNECTION in testhost.dll.config that
+        /// answers /tstat/ with the given status.
         /// </summary>
-        private static HttpListener StartThermostat()
+        private static HttpListener StartThermostat(string status = Status)
         {
             var thermostat = new HttpListener();
             thermostat.Prefixes.Add("http://127.0.0.1:18080/");
@@ -32,7 +35,7 @@ namespace BBSensorTests
                     HttpListenerContext context = thermostat.GetContext();
                     string body = context.Request.Url.AbsolutePath switch
                     {
-                        "/tstat/" => "{\"temp\":72.5,\"tmode\":1,\"fmode\":0,\"t_heat\":68,\"t_cool\":85,\"ttarget\":1,\"program_mode\":0,\"tstate\":1,\"fstate\":1,\"hold\":0}",
+                        "/tstat/" => status,
                         "/tstat/humidity" => "{\"humidity\":45}",
                         _ => "{\"model\":\"BB-T1\"}"
                     };
@@ -46,6 +49,11 @@ namespace BBSensorTests
         [Fact]
         public void CheckRecordsReadingEncrypted()
         {
+            // A check that fails after the humidity leaves nothing behind for the next one.
+            using (HttpListener thermostat = StartThermostat("{\"temp\":\"warm\"}"))
+            {
+                BBThermostatDataRequest.BBThermosataCheck();
+            }
             using (HttpListener thermostat = StartThermostat())
             {
                 BBThermostatDataRequest.BBThermosataCheck();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace BBSensorsErrorLog
 {
@@ -7,12 +8,15 @@ namespace BBSensorsErrorLog
     {
         /// <summary>
         /// Relative path, so the file lands under the process working directory; the BBEL folder is
-        /// never created here, so writing fails if it is absent.
+        /// created when it is absent.
         /// </summary>
         private static readonly string dataPath = @"BBEL\sensorErrorLog.txt";
 
+        // One caller at a time, as sensor callbacks may log at the same moment.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void SaveErrorData(string error)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dataPath)));
             if (!File.Exists(dataPath))
             {
                 // The message is not separated from the time, so the text runs straight into it,

@@ -7,6 +7,8 @@ namespace BBThermostatSensor
     internal class Program
     {
         private const int timerInerval = 60000;
+        // Held in a static field so that the timer is not collected while Main loops.
+        private static Timer stateTimer;
 
         public static void Tick(Object stateInfo)
         {
@@ -17,7 +19,7 @@ namespace BBThermostatSensor
         {
             TimerCallback tcb = Tick;
             // Due time 0 fires the first check immediately, then every 60000 ms (one minute).
-            Timer stateTimer = new Timer(tcb, null, 0, timerInerval);
+            stateTimer = new Timer(tcb, null, 0, timerInerval);
 
             // Keeps the process alive; a Timer runs on thread-pool background threads, so
             // returning from Main would end the service.

@@ -57,7 +57,10 @@ namespace BBPresenseSensor
 			Socket _sensor = _sensorServer.EndAccept(ar);
 			var client = new BBSensorObjects() {Socket = _sensor};
 			
-			_sensors.Add(client);
+			lock (_sensors)
+			{
+				_sensors.Add(client);
+			}
 
 			try
 			{
@@ -104,9 +107,13 @@ namespace BBPresenseSensor
 			if (read > 0)
 			{
 				client.BuildIncomingMessage(read);
-				client.PrintMessage();
-				// Cleared after printing so the next receive starts a new message.
-				client.ClearIncomingMessage();
+				// A message split over several receives is printed once its terminator has come.
+				if (client.MessageReceived())
+				{
+					client.PrintMessage();
+					// Cleared after printing so the next receive starts a new message.
+					client.ClearIncomingMessage();
+				}
 			}
 			else
 			{
@@ -154,15 +161,18 @@ namespace BBPresenseSensor
         {
 	        BBSensorErrorLog.SaveErrorData("Client disconnected");
 	        client.Close();
-	        if (_sensors.Contains(client))
+	        lock (_sensors)
 	        {
-		        _sensors.Remove(client);
+		        if (_sensors.Contains(client))
+		        {
+			        _sensors.Remove(client);
+		        }
+	            // Lists the sensors that are still connected after this one is removed.
+	            foreach (var x in _sensors)
+	            {
+		            System.Console.WriteLine(x);
+	            }
 	        }
-            // Lists the sensors that are still connected after this one is removed.
-            foreach (var x in _sensors)
-            {
-	            System.Console.WriteLine(x);
-            }
         }
         private static void CloseAllSockets()
         {

@@ -13,7 +13,7 @@ namespace BBSensorConnection
     {
         private static int counter = 0;
         private static string sensorIP;
-        private static Int16 sensorPort;
+        private static UInt16 sensorPort;
 
         public static IPAddress LocalIPAddress
         {
@@ -37,8 +37,8 @@ namespace BBSensorConnection
             }
         }
         /// <summary>
-        /// Expects "ip,port"; tokens past the second are ignored. A port above 32767 or non-numeric
-        /// text makes Convert.ToInt16 throw, and a missing port leaves the previous value.
+        /// Expects "ip,port"; tokens past the second are ignored. A port above 65535 or non-numeric
+        /// text makes Convert.ToUInt16 throw, and a missing port leaves the previous value.
         /// </summary>
         public static void parseConnectionData(string connection)
         {
@@ -52,7 +52,7 @@ namespace BBSensorConnection
                 }
                 if (counter == 1)
                 {
-                    sensorPort = Convert.ToInt16(token);
+                    sensorPort = Convert.ToUInt16(token);
                 }
                 counter++;
             }

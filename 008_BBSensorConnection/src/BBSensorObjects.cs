@@ -11,17 +11,16 @@ namespace BBSensorConnection
     {
         /// <summary>
         /// These two flags alternate so a START is handled only after a STOP, and the reverse;
-        /// repeated events of the same kind are dropped. They are static, so all connections share
-        /// one state.
+        /// repeated events of the same kind are dropped. Each connection keeps its own state.
         /// </summary>
-        private static bool isMovement = true;
-        private static bool noMovement = false;
-        private static string presenseData = "";
+        private bool isMovement = true;
+        private bool noMovement = false;
+        private string presenseData = "";
 
-        private static string location = "";
-        private static string status = "";
-        private static string temperature = "";
-        private static string humidity = "";
+        private string location = "";
+        private string status = "";
+        private string temperature = "";
+        private string humidity = "";
         /// <summary>
         /// Last valid readings, shared across connections, substituted when a sensor reports "nan";
         /// before any valid reading the fallback is "0.0".
@@ -89,11 +88,14 @@ namespace BBSensorConnection
             try
             {
                 Socket.Shutdown(SocketShutdown.Both);
-                Socket.Close();
             }
             catch (Exception e)
             {
                 BBSensorErrorLog.SaveErrorData("PIR Sensor connection already closed " + e.Message.ToString());
+            }
+            finally
+            {
+                Socket.Close();
             }
         }
         public String GetRemoteEndPoint()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -21,6 +22,8 @@ namespace BBSensorDataEncryptor
 
 
 
+        // One caller at a time, as the buffers above are shared by every sensor connection.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void EncryptData(string SensorData)
         {
 
@@ -45,6 +48,7 @@ namespace BBSensorDataEncryptor
         private static void SaveSensorData()
         {
 
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dataPath)));
             if (!File.Exists(dataPath))
             {
                 File.WriteAllText(dataPath, pSensor + Environment.NewLine);

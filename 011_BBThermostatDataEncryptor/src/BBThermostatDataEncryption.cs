@@ -38,6 +38,7 @@ namespace BBThermostatDataEncryptor
         }
         private static void SaveSensorData()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dataPath)));
             if (!File.Exists(dataPath))
             {
                 File.WriteAllText(dataPath, pSensor + Environment.NewLine);

@@ -65,6 +65,7 @@ namespace BBThermostatDataEncryptor
             }
             catch (Exception ex) 
             { 
+                BBThermostatData = "";
                 BBThermostatStatus.SensorStatus(false);
                 BBSensorErrorLog.SaveErrorData(ex.Message.ToString());
                 
