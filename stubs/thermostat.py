@@ -1,4 +1,4 @@
-# Stand-in thermostat for 006_BBThermostatSensor: the real device can't be had here.
+# Stand-in thermostat for BBThermostatSensor: the real device can't be had here.
 # Usage: python3 stubs/thermostat.py PORT READINGS.json  (listens on 127.0.0.1 only)
 # GET /tstat/ answers with the whole readings object, /tstat/humidity and /tstat/model with one
 # field each; the file is read again at every request, so an edit shows at the next poll.
