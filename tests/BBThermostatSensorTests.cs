@@ -52,11 +52,11 @@ namespace BBSensorTests
             // A check that fails after the humidity leaves nothing behind for the next one.
             using (HttpListener thermostat = StartThermostat("{\"temp\":\"warm\"}"))
             {
-                BBThermostatDataRequest.BBThermosataCheck();
+                BBThermostatDataRequest.BBThermostatCheck();
             }
             using (HttpListener thermostat = StartThermostat())
             {
-                BBThermostatDataRequest.BBThermosataCheck();
+                BBThermostatDataRequest.BBThermostatCheck();
             }
 
             string record = BBThermostatDataDecryption.DecryptData(File.ReadAllLines(@"NORVAVIK\thermostatData.xml").Last());
@@ -68,7 +68,7 @@ namespace BBSensorTests
         public void UnreachableThermostatIsLoggedAndMarkedOffline()
         {
             BBThermostatStatus.SensorStatus(true);
-            BBThermostatDataRequest.BBThermosataCheck();
+            BBThermostatDataRequest.BBThermostatCheck();
 
             Assert.False(BBThermostatStatus.isRunning);
             Assert.Single(File.ReadAllLines(@"BBEL\sensorErrorLog.txt"));

@@ -11,7 +11,7 @@ namespace BBPresenseSensor
 {
     class Program
     {
-		private static readonly string BBconection = ConfigurationManager.ConnectionStrings["BB_Sensor_CONNECTION"].ConnectionString;
+		private static readonly string BBconnection = ConfigurationManager.ConnectionStrings["BB_Sensor_CONNECTION"].ConnectionString;
 		private static ManualResetEvent _connected = new ManualResetEvent(false);
 		public static Boolean isItRunning = false;
 		private static Socket _sensorServer = null;
@@ -19,7 +19,7 @@ namespace BBPresenseSensor
 
 		static void Main(string[] args)
         {
-			BBSensorConnectionManager.parseConnectionData(BBconection);
+			BBSensorConnectionManager.parseConnectionData(BBconnection);
 			Console.Title = "BBPresenceSensor";
 			_sensors = new List<BBSensorObjects>();
 			StartListening();

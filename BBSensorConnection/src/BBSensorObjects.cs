@@ -15,7 +15,7 @@ namespace BBSensorConnection
         /// </summary>
         private bool isMovement = true;
         private bool noMovement = false;
-        private string presenseData = "";
+        private string presenceData = "";
 
         private string location = "";
         private string status = "";
@@ -126,9 +126,9 @@ namespace BBSensorConnection
                 // Strips tags such as the terminator and "&nbsp;" before splitting, e.g.
                 // "START,hall,21.5,nan<END>" yields status START, location hall, temperature 21.5,
                 // humidity from the buffer.
-                presenseData = Regex.Replace(data, "<[^>]+>|&nbsp;", "");
+                presenceData = Regex.Replace(data, "<[^>]+>|&nbsp;", "");
                 int counter = 0;
-                string[] substr = presenseData.Split(",".ToCharArray());
+                string[] substr = presenceData.Split(",".ToCharArray());
                 // Fields beyond the fourth are ignored; fewer fields keep values from the previous
                 // message.
                 foreach (string token in substr)

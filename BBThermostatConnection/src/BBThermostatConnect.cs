@@ -24,7 +24,7 @@ namespace BBThermostatConnection
         /// <summary>
         /// Returns the overall status body from /tstat/.
         /// </summary>
-        public static string BBThermostatRequestA()
+        public static string BBThermostatRequestStatus()
         {
             BBThermostatMethod = BBThermostatProtocol.GET;
 
@@ -66,7 +66,7 @@ namespace BBThermostatConnection
         /// <summary>
         /// Returns the humidity body from /tstat/humidity.
         /// </summary>
-        public static string BBThermostatRequestB()
+        public static string BBThermostatRequestHumidity()
         {
             BBThermostatMethod = BBThermostatProtocol.GET;
 

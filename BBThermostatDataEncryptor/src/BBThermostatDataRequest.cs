@@ -14,7 +14,7 @@ namespace BBThermostatDataEncryptor
 
         private static void GetBBThermostatAllData()
         {
-            BBThermostatAllStat = BBThermostatConnection.BBThermostatConnect.BBThermostatRequestA();
+            BBThermostatAllStat = BBThermostatConnection.BBThermostatConnect.BBThermostatRequestStatus();
             BBThermostatDefinition BBThermostatStat = JsonConvert.DeserializeObject<BBThermostatDefinition>(BBThermostatAllStat);
             BBThermostatData = BBThermostatData + TempConvertor(BBThermostatStat.temp) + ",";
             BBThermostatData = BBThermostatData + TempConvertor(BBThermostatStat.t_heat) + ",";
@@ -42,9 +42,9 @@ namespace BBThermostatDataEncryptor
             if (BBThermostatStat.fstate.ToString() == "1") { BBThermostatData = BBThermostatData + "ON,"; }
             BBThermostatData = BBThermostatData + DateTime.Now.ToString("HH:mm:ss") + "," + DateTime.Now.ToString("yyyy-MM-dd");
         }
-        private static void GetBBThermostatHumidtyData()
+        private static void GetBBThermostatHumidityData()
         {
-            BBThermostatHumidity = BBThermostatConnection.BBThermostatConnect.BBThermostatRequestB();
+            BBThermostatHumidity = BBThermostatConnection.BBThermostatConnect.BBThermostatRequestHumidity();
             BBThermostatDefinition BBThermostatHum = JsonConvert.DeserializeObject<BBThermostatDefinition>(BBThermostatHumidity);
             BBThermostatData = BBThermostatData + BBThermostatHum.humidity.ToString() + ",";
         }
@@ -52,11 +52,11 @@ namespace BBThermostatDataEncryptor
         private static string TempConvertor(float value)
         { return (Convert.ToString(((((int)value - 32) * 5) / 9))); }
 
-        public static void BBThermosataCheck()
+        public static void BBThermostatCheck()
         {
             try
             {
-                GetBBThermostatHumidtyData();
+                GetBBThermostatHumidityData();
                 GetBBThermostatAllData();
                 BBThermostatDataEncryption.EncryptData(BBThermostatData);
                 Console.WriteLine(BBThermostatData);
