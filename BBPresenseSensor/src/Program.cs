@@ -46,7 +46,7 @@ namespace BBPresenseSensor
 			}
 				catch (Exception e)
 				{
-					BBSensorErrorLog.SaveErrorData("PIR Sensor " + e.Message.ToString());
+					BBSensorErrorLog.SaveErrorData("PIR Sensor " + e.Message);
 				}
 		}
 		private static void AcceptCallback(IAsyncResult ar)
@@ -72,7 +72,7 @@ namespace BBPresenseSensor
             }
             catch (Exception e)
 			{
-				BBSensorErrorLog.SaveErrorData("PIR Sensor "+e.Message.ToString());
+				BBSensorErrorLog.SaveErrorData("PIR Sensor "+e.Message);
 			}
 		}
 		private static void ReceiveCallback(IAsyncResult ar)
@@ -98,7 +98,7 @@ namespace BBPresenseSensor
 			}
 			catch (Exception e)
 			{
-				BBSensorErrorLog.SaveErrorData("PIR Sensor "+e.Message.ToString());
+				BBSensorErrorLog.SaveErrorData("PIR Sensor "+e.Message);
 				return;
 			}
 			
@@ -132,7 +132,7 @@ namespace BBPresenseSensor
 			}
 			catch (Exception e)
 			{
-				BBSensorErrorLog.SaveErrorData("PIR Sensor "+e.Message.ToString());
+				BBSensorErrorLog.SaveErrorData("PIR Sensor "+e.Message);
 			}
 		}
         private static bool CheckState(IAsyncResult ar, out String err, out BBSensorObjects client)

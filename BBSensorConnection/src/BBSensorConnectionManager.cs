@@ -74,7 +74,7 @@ namespace BBSensorConnection
             }
             catch (Exception e)
             {
-                BBSensorErrorLog.SaveErrorData("PIR Sensor " + e.Message.ToString());
+                BBSensorErrorLog.SaveErrorData("PIR Sensor " + e.Message);
             }
             return socket;
         }

@@ -91,7 +91,7 @@ namespace BBSensorConnection
             }
             catch (Exception e)
             {
-                BBSensorErrorLog.SaveErrorData("PIR Sensor connection already closed " + e.Message.ToString());
+                BBSensorErrorLog.SaveErrorData("PIR Sensor connection already closed " + e.Message);
             }
             finally
             {
@@ -162,7 +162,7 @@ namespace BBSensorConnection
             {
                 // Any parse or encryption failure stops the running flag for this connection.
                 isRunning = false;
-                BBSensorErrorLog.SaveErrorData("PIR Sensor " + e.Message.ToString());
+                BBSensorErrorLog.SaveErrorData("PIR Sensor " + e.Message);
             }
         }
     }

@@ -23,7 +23,6 @@ namespace BBSensorDataEncryptor
         {
             SensorIVByte = Encoding.UTF8.GetBytes(SensorIV.Substring(0, 8));
             SensorKeyByte = Encoding.UTF8.GetBytes(SensorKey.Substring(0, 8));
-            inputByteArray = new byte[SensorData.Replace(" ", "+").Length];
 
             inputByteArray = Convert.FromBase64String(SensorData.Replace(" ", "+"));
 
@@ -34,8 +33,7 @@ namespace BBSensorDataEncryptor
                 cs = new CryptoStream(ms, dES.CreateDecryptor(SensorKeyByte, SensorIVByte), CryptoStreamMode.Write);
                 cs.Write(inputByteArray, 0, inputByteArray.Length);
                 cs.FlushFinalBlock();
-                Encoding encoding = Encoding.UTF8;
-                pSensor = encoding.GetString(ms.ToArray());
+                pSensor = Encoding.UTF8.GetString(ms.ToArray());
             }
 
             return pSensor;

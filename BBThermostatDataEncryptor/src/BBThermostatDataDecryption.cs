@@ -24,7 +24,6 @@ namespace BBThermostatDataEncryptor
             SensorIVByte = Encoding.UTF8.GetBytes(SensorIV.Substring(0, 8));
             SensorKeyByte = Encoding.UTF8.GetBytes(SensorKey.Substring(0, 8));
 
-            inputByteArray = new byte[SensorData.Replace(" ", "+").Length];
             inputByteArray = Convert.FromBase64String(SensorData.Replace(" ", "+"));
 
             using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
@@ -33,8 +32,7 @@ namespace BBThermostatDataEncryptor
                 cs = new CryptoStream(ms, des.CreateDecryptor(SensorKeyByte, SensorIVByte), CryptoStreamMode.Write);
                 cs.Write(inputByteArray, 0, inputByteArray.Length);
                 cs.FlushFinalBlock();
-                Encoding encoding = Encoding.UTF8;
-                pSensor = encoding.GetString(ms.ToArray());
+                pSensor = Encoding.UTF8.GetString(ms.ToArray());
             }
             return pSensor;
         }

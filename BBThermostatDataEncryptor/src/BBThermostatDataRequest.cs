@@ -67,7 +67,7 @@ namespace BBThermostatDataEncryptor
             { 
                 BBThermostatData = "";
                 BBThermostatStatus.SensorStatus(false);
-                BBSensorErrorLog.SaveErrorData(ex.Message.ToString());
+                BBSensorErrorLog.SaveErrorData(ex.Message);
                 
             }
         }

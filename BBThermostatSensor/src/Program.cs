@@ -17,9 +17,8 @@ namespace BBThermostatSensor
 
         private static void Main(string[] args)
         {
-            TimerCallback tcb = Tick;
             // Due time 0 fires the first check immediately, then every 60000 ms (one minute).
-            stateTimer = new Timer(tcb, null, 0, timerInterval);
+            stateTimer = new Timer(Tick, null, 0, timerInterval);
 
             // Keeps the process alive; a Timer runs on thread-pool background threads, so
             // returning from Main would end the service.
